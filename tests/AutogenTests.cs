@@ -165,6 +165,7 @@ namespace Tests
         [InlineData("地址段映射", 1, 1, "3区", "加载转换器失败")]
         [InlineData("称重", 1, 3, "", "没有类型异常 描述=重量")]
         [InlineData("称重", 1, 7, "D20", "D20 不能转换为modbus地址 描述:重量")]
+        [InlineData("称重", 2, 7, "1#X18", "1#X18 不能转换为modbus地址 描述:报警")]
         [InlineData("数组", 0, 7, "", "\"HMI寄存器\" 找不到")]
         [InlineData("称重", 2, 2, "Weight", "相同的属性名:Weight 对象:Obj 描述:报警")]
         public void LoadErrorsStopTheLoadAndAreReported(string sheet, int row, int col, string value, string message)

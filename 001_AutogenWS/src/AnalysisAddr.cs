@@ -94,9 +94,14 @@ namespace Autogen_WS {
             type = rule.VarType;
 
             string _addr = gc.Groups[groupIdxOfAddr].Value;
-            // This throws instead of returning false when the digits don't fit the base or
-            // FromBase is not 2, 8, 10 or 16.
-            int uiaddr = Convert.ToInt32(_addr, rule.FromBase);
+            // Digits that don't fit the base, or a FromBase other than 2, 8, 10 or 16, make the
+            // address unresolvable.
+            int uiaddr;
+            try {
+                uiaddr = Convert.ToInt32(_addr, rule.FromBase);
+            } catch {
+                return false;
+            }
             // For example, "1A" with FromBase 16 gives 26, and Addr1st 100 then gives 126.
             addr = uiaddr + rule.Addr1st;
 

@@ -92,7 +92,8 @@ namespace Autogen_WS {
                         rule.Addr1st = itx;
 
                         // Only an integer is required here. Resolve later passes it to
-                        // Convert.ToInt32, which accepts only 2, 8, 10 or 16.
+                        // Convert.ToInt32, which accepts only 2, 8, 10 or 16; with any other base
+                        // the address does not resolve.
                         if (!int.TryParse(_fromBase, out itx)) return false;
                         rule.FromBase = itx;
 
