@@ -63,6 +63,15 @@ namespace Tests
         }
 
         [Fact]
+        public void NoTableLeavesAnEmptyTarget()
+        {
+            Layout();
+
+            Assert.Equal(0, Run());
+            Assert.Empty(Installed());
+        }
+
+        [Fact]
         public void TableWithoutPlcgroupJsonFailsAndLeavesTheTarget()
         {
             Layout("A", "B!");

@@ -55,8 +55,8 @@ namespace PlcGroupInstall
             // Deleting the whole target drops tables whose source folder no longer exists.
             if (Directory.Exists(targetPath)) Directory.Delete(targetPath, true);
 
-            // If no folder matched, the staging directory was never created and this throws after
-            // the target was already deleted.
+            // With no table the staging directory is empty, so the target ends up empty too.
+            Directory.CreateDirectory(tempDir);
             CopyDirectory(tempDir, targetPath);
 
             Directory.Delete(tempDir, true);
