@@ -52,6 +52,7 @@ namespace Tests
             {
                 new[] { "序号", "描述", "名称", "类型", "比例", "modbus", "状态", "HMI寄存器1", "HMI寄存器2" },
                 new[] { "1", "速度", "Speed", "float", "", "", "", "2#D1", "2#D2" },
+                new[] { "2", "方向", "Dir", "float", "", "", "", "2#D3", "" },
             },
         };
 
@@ -106,15 +107,18 @@ namespace Tests
                 "Obj.Alarm 0 1 271 1 1#X17",
                 "Arr[0].Speed 1 3 101 1 2#D1",
                 "Arr[1].Speed 1 3 102 1 2#D2",
+                "Arr[0].Dir 1 3 103 1 2#D3",
             }, json["Variables"].Select(v => $"{v["OwnerName"]}.{v["PropertyName"]} {v["DeviceIndex"]} {v["Mode"]} {v["Addr"]} {v["Scale"]} {v["RegAddr"]}"));
-            Assert.Equal(new[] { "float", "bool", "float", "float" }, json["Variables"].Select(v => (string)v["Type"]));
+            Assert.Equal(new[] { "float", "bool", "float", "float", "float" }, json["Variables"].Select(v => (string)v["Type"]));
             Assert.False(File.Exists(Path.Combine(dir, "Generated", "WeightC.cs")));
         }
 
         [Fact]
         public void ClassesAreWrittenAsSkeletonOrMergedIntoTheKeptFile()
         {
-            File.WriteAllLines(Path.Combine(dir, "WeightC.cs"), new[]
+            // The kept file is the one chosen in the window, away from the workbook.
+            var kept = Path.Combine(Directory.CreateDirectory(Path.Combine(dir, "src")).FullName, "WeightC.cs");
+            File.WriteAllLines(kept, new[]
             {
                 "namespace Kept",
                 "{",
@@ -130,9 +134,13 @@ namespace Tests
                 "    }",
                 "}",
             });
+            // A second array class whose object name starts with the first one's.
+            var sheets = Sample();
+            sheets["类表"] = sheets["类表"].Append(new[] { "ArrD", "数组2", "", "Arr2" }).ToArray();
+            sheets["数组2"] = new[] { sheets["数组"][0], new[] { "1", "液位", "Level", "float", "", "", "", "2#D5", "2#D6" } };
             var errors = new List<string>();
 
-            Assert.True(Run(new DataInfos(), Save(Sample()), true, errors));
+            Assert.True(Run(new DataInfos { CSharpPath = kept }, Save(sheets), true, errors));
             Assert.Empty(errors);
 
             var merged = File.ReadAllLines(Path.Combine(dir, "Generated", "WeightC.cs"));
@@ -157,12 +165,15 @@ namespace Tests
             Assert.Single(skeleton.Split('\n'), l => l.Contains("public float Speed{ get; set; }"));
             Assert.Contains("#region 辅助代码生成", skeleton);
             Assert.Contains("public event PropertyChangedEventHandler PropertyChanged;", skeleton);
+            Assert.DoesNotContain("Level", skeleton);
         }
 
         [Theory]
         [InlineData("类表", 2, 1, "", "加载类表失败")]
         [InlineData("设备地址", 2, 1, "", "加载地址失败")]
         [InlineData("地址段映射", 1, 1, "3区", "加载转换器失败")]
+        [InlineData("地址段映射", 1, 1, null, "加载转换器失败")]
+        [InlineData("地址段映射", 1, 2, null, "加载转换器失败")]
         [InlineData("称重", 1, 3, "", "没有类型异常 描述=重量")]
         [InlineData("称重", 1, 7, "D20", "D20 不能转换为modbus地址 描述:重量")]
         [InlineData("称重", 2, 7, "1#X18", "1#X18 不能转换为modbus地址 描述:报警")]
@@ -172,6 +183,21 @@ namespace Tests
         {
             var sheets = Sample();
             sheets[sheet][row][col] = value;
+            var errors = new List<string>();
+
+            Assert.False(new DataInfos { ErrorMsgbox = errors.Add }.LoadXlsxFile(Save(sheets)));
+            Assert.Equal(new[] { message }, errors);
+        }
+
+        [Theory]
+        [InlineData("类表", "加载类表失败")]
+        [InlineData("设备地址", "加载地址失败")]
+        [InlineData("地址段映射", "加载转换器失败")]
+        [InlineData("称重", "找不到表 称重")]
+        public void AMissingSheetStopsTheLoadAndIsReported(string sheet, string message)
+        {
+            var sheets = Sample();
+            sheets.Remove(sheet);
             var errors = new List<string>();
 
             Assert.False(new DataInfos { ErrorMsgbox = errors.Add }.LoadXlsxFile(Save(sheets)));

@@ -14,6 +14,7 @@ namespace Autogen_WS {
 
             using (var excelPackage = new OfficeOpenXml.ExcelPackage(new System.IO.FileInfo(xlsxfile))) {
                 using (var ws = excelPackage.Workbook.Worksheets["类表"]) {
+                    if (ws == null) return false;
                     // Row 1 is the header, so data starts at row 2.
                     int startLine = 2;
                     int line = startLine - 1;

@@ -121,6 +121,11 @@ namespace Autogen_WS
             using (var ep = new ExcelPackage(new FileInfo(xlsxfile)))
             using (var sheet = ep.Workbook.Worksheets[classInfo.tableName])
             {
+                if (sheet == null)
+                {
+                    ErrorMsgbox?.Invoke($"找不到表 {classInfo.tableName}");
+                    return false;
+                }
                 //如果不是单例的话
                 if (!classInfo.isSingleton)
                 {
@@ -237,6 +242,8 @@ namespace Autogen_WS
                                 return false;
                             }
 
+                            // A blank cell leaves this index without an address.
+                            ii.regAddr = null;
                             var regAddrText = sheet.Cells[row, colRegAddr + i].GetValue<string>();
 
                             if(!string.IsNullOrEmpty(regAddrText))
@@ -256,7 +263,7 @@ namespace Autogen_WS
                             infos.Add(ii);
 
                             // Cloning gives the next index a fresh entry, so the one just stored
-                            // is not edited. Fields not reassigned carry over from this index.
+                            // is not edited. All but the address carry over from this index.
                             ii = ii.Clone();
                         }
                     }
@@ -302,7 +309,7 @@ namespace Autogen_WS
             {
                 foreach (var info in this.infos)
                 {
-                    if (!info.objectName.StartsWith(classInfo.objectName))
+                    if (!info.objectName.StartsWith(classInfo.objectName + "["))
                     {
                         continue;
                     }
@@ -364,13 +371,13 @@ namespace Autogen_WS
             int flag = 0;
             // 开始点
             var start = 0;
-            // Reads the hand-kept class beside the workbook and writes the merged result into
-            // Generated, so the source file is never overwritten.
+            // Reads the hand-kept class from CSharpPath's folder, or beside the workbook, and writes
+            // the merged result into Generated, so the source file is never overwritten.
             string sfile = Path.Combine(Path.GetDirectoryName(this.XlsxFile), "Generated", classInfo.className + ".cs");
             if (!Directory.Exists(Path.GetDirectoryName(sfile)))
                 Directory.CreateDirectory(Path.GetDirectoryName(sfile));
             StreamWriter swf = new StreamWriter(sfile, false, Encoding.UTF8);
-            string file = Path.Combine(Path.GetDirectoryName(this.XlsxFile), classInfo.className + ".cs");
+            string file = Path.Combine(Path.GetDirectoryName(string.IsNullOrEmpty(CSharpPath) ? this.XlsxFile : CSharpPath), classInfo.className + ".cs");
             if (File.Exists(file)) //找到原文件
             {
                 StreamReader sr = new StreamReader(file);
@@ -503,6 +510,12 @@ namespace Autogen_WS
         /// Optional; every call site checks for null. It runs on whatever thread performs the load.
         /// </summary>
         public Action<string> ErrorMsgbox;
+
+        /// <summary>
+        /// The class file chosen in the window. The kept &lt;ClassName&gt;.cs files are read from its
+        /// folder; when empty, from beside the workbook.
+        /// </summary>
+        public string CSharpPath;
 
         private string XlsxFile;
     }

@@ -56,6 +56,7 @@ namespace Autogen_WS {
 
             using (var excelPackage = new OfficeOpenXml.ExcelPackage(new System.IO.FileInfo(xlsxfile))) {
                 using (var ws = excelPackage.Workbook.Worksheets["地址段映射"]) {
+                    if (ws == null) return false;
                     // Incremented before reading, so the first data row is 2.
                     int line = 1;
                     while (true) {
@@ -72,14 +73,14 @@ namespace Autogen_WS {
                         rule.PLCVarType = srcVarType;
                         int itx;
 
-                        var D = vtexp.Match(dstVarType);
+                        var D = vtexp.Match(dstVarType ?? "");
                         if (!D.Success) return false;
                         rule.VarType = D.Groups[1].Value;
 
                         // The start address may be written as hex with a "0x" prefix or as
                         // decimal. For example, "0x100" gives 256 and "100" gives 100.
                         Regex hexexp = new Regex(@"0x([0-9a-fA-F]+)");
-                        var M = hexexp.Match(tx);
+                        var M = hexexp.Match(tx ?? "");
                         if (M.Success) {
                             // HexNumber parsing rejects the "0x" prefix, so only the digits are
                             // parsed.

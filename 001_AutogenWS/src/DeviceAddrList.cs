@@ -20,6 +20,7 @@ namespace Autogen_WS {
 
             using (var excelPackage = new OfficeOpenXml.ExcelPackage(new System.IO.FileInfo(xlsxfile))) {
                 using (var ws = excelPackage.Workbook.Worksheets["设备地址"]) {
+                    if (ws == null) return false;
                     int startLine = 2;
                     int line = startLine - 1;
                     while (true) {

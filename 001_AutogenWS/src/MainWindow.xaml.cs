@@ -98,12 +98,13 @@ namespace Autogen_WS
                 return;
             }
             // Loading and generation run off the UI thread so the window keeps showing progress.
-            // XlsxPath and IsCreateCSharp are read from that thread.
+            // XlsxPath, IsCreateCSharp and CSharpPath are read from that thread.
             bool ret = await Task.Factory.StartNew(() =>
             {
                 if (!di.LoadXlsxFile(XlsxPath)) return false;
                 if(IsCreateCSharp)
                 {
+                    di.CSharpPath = CSharpPath;
                     if (!di.Gen_CS()) return false;
                 }
                 if (!di.Gen_WS_XML()) return false;
