@@ -26,10 +26,10 @@ namespace Autogen_WS {
         public bool Load(string xlsxfile) {
             // Row 2 of the sheet holds, in columns 1 to 4, the pattern, then the group numbers for
             // device name, register type and address.
-            int colDevName = 1;
-            int colRegex = 2;
-            int colVarNameIdx = 3;
-            int colStartLine = 4;
+            int colRegex = 1;
+            int colDevNameIdx = 2;
+            int colRegTypeIdx = 3;
+            int colAddrIdx = 4;
 
             using (var excelPackage = new OfficeOpenXml.ExcelPackage(new System.IO.FileInfo(xlsxfile))) {
                 using (var ws = excelPackage.Workbook.Worksheets["地址格式"]) {
@@ -37,14 +37,14 @@ namespace Autogen_WS {
                     // An empty cell, a non-integer group number or a missing sheet throws inside
                     // this block, so Load returns false.
                     try {
-                        regexPattern = ws.Cells[line, colDevName].Value.ToString();
+                        regexPattern = ws.Cells[line, colRegex].Value.ToString();
 
                         string tx;
-                        tx = ws.Cells[line, colRegex].Value.ToString();
+                        tx = ws.Cells[line, colDevNameIdx].Value.ToString();
                         groupIdxOfDeviceName = int.Parse(tx);
-                        tx = ws.Cells[line, colVarNameIdx].Value.ToString();
+                        tx = ws.Cells[line, colRegTypeIdx].Value.ToString();
                         groupIdxOfRegType = int.Parse(tx);
-                        tx = ws.Cells[line, colStartLine].Value.ToString();
+                        tx = ws.Cells[line, colAddrIdx].Value.ToString();
                         groupIdxOfAddr = int.Parse(tx);
                     } catch {
                         return false;
@@ -85,7 +85,7 @@ namespace Autogen_WS {
 
             string plc_vt = gc.Groups[groupIdxOfRegType].Value;
 
-            var gd = from _cell in devMapperRuleTable.Tables where _cell.PLCVarType == plc_vt select _cell;
+            var gd = from _rule in devMapperRuleTable.Tables where _rule.PLCVarType == plc_vt select _rule;
             if (gd.Count() == 0) return false;
 
             // If several rules share a source type, the first row wins.
