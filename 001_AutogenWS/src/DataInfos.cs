@@ -95,7 +95,7 @@ namespace Autogen_WS
             Progress = 0;
             for (int i = 0; i < classList.classInfos.Count; i++)
             {
-                if (!LoadItemInfo_XXX(xlsxfile, classList.classInfos[i]))
+                if (!LoadClassItemInfo(xlsxfile, classList.classInfos[i]))
                 {
                     return false;
                 }
@@ -108,12 +108,12 @@ namespace Autogen_WS
         /// row with a blank description in column B. The columns are C name, D type, E scale, G
         /// state, and H onward for register addresses.
         /// </summary>
-        private bool LoadItemInfo_XXX(string xlsxfile, ClassInfo classInfo)
+        private bool LoadClassItemInfo(string xlsxfile, ClassInfo classInfo)
         {
             int colDescription = 2;
             int colName = 3;
             int colTypeName = 4;
-            int colAccurancy = 5;
+            int colScale = 5;
             int colModbus = 6;
             int colCurrentState = 7;
             int colRegAddr = 8;
@@ -173,7 +173,7 @@ namespace Autogen_WS
                         return false;
                     }
                     // A blank or unparsable scale leaves the entry's default.
-                    var scaleText = sheet.Cells[row, colAccurancy].GetValue<string>();
+                    var scaleText = sheet.Cells[row, colScale].GetValue<string>();
                     if (!string.IsNullOrEmpty(scaleText))
                     {
                         if (double.TryParse(scaleText, out double scale))
@@ -186,7 +186,7 @@ namespace Autogen_WS
                     {
                         // A Y anywhere in the text flags the property as an error state. The match
                         // is case-sensitive.
-                        if (System.Text.RegularExpressions.Regex.IsMatch(currentStateText, "Y"))
+                        if (Regex.IsMatch(currentStateText, "Y"))
                         {
                             ii.isError = true;
                         }
@@ -314,7 +314,7 @@ namespace Autogen_WS
                         continue;
                     }
                     // Only indexed objects such as objectName[0] count for an array class.
-                    if (!System.Text.RegularExpressions.Regex.IsMatch(info.objectName, @"\[\d+\]"))
+                    if (!Regex.IsMatch(info.objectName, @"\[\d+\]"))
                     {
                         continue;
                     }
@@ -334,7 +334,7 @@ namespace Autogen_WS
         /// </summary>
         /// <param name="sw"></param>
         /// <param name="classInfo"></param>
-        private void Gen_CS_XXX(StreamWriter sw,ClassInfo classInfo)
+        private void Gen_CS_Region(StreamWriter sw,ClassInfo classInfo)
         {
             // Writes the generated region: one auto-property per property name with its
             // description, plus IsError on flagged state rows.
@@ -369,18 +369,18 @@ namespace Autogen_WS
         {
             // 0 找到开始点之前 1 在生成区域内 2 生成区域之后
             int flag = 0;
-            // 开始点
-            var start = 0;
+            // #region 嵌套层数
+            var depth = 0;
             // Reads the hand-kept class from CSharpPath's folder, or beside the workbook, and writes
             // the merged result into Generated, so the source file is never overwritten.
-            string sfile = Path.Combine(Path.GetDirectoryName(this.XlsxFile), "Generated", classInfo.className + ".cs");
-            if (!Directory.Exists(Path.GetDirectoryName(sfile)))
-                Directory.CreateDirectory(Path.GetDirectoryName(sfile));
-            StreamWriter swf = new StreamWriter(sfile, false, Encoding.UTF8);
-            string file = Path.Combine(Path.GetDirectoryName(string.IsNullOrEmpty(CSharpPath) ? this.XlsxFile : CSharpPath), classInfo.className + ".cs");
-            if (File.Exists(file)) //找到原文件
+            string genFile = Path.Combine(Path.GetDirectoryName(this.XlsxFile), "Generated", classInfo.className + ".cs");
+            if (!Directory.Exists(Path.GetDirectoryName(genFile)))
+                Directory.CreateDirectory(Path.GetDirectoryName(genFile));
+            StreamWriter swf = new StreamWriter(genFile, false, Encoding.UTF8);
+            string srcFile = Path.Combine(Path.GetDirectoryName(string.IsNullOrEmpty(CSharpPath) ? this.XlsxFile : CSharpPath), classInfo.className + ".cs");
+            if (File.Exists(srcFile)) //找到原文件
             {
-                StreamReader sr = new StreamReader(file);
+                StreamReader sr = new StreamReader(srcFile);
                 while (!sr.EndOfStream)
                 {
                     var line = sr.ReadLine();
@@ -389,7 +389,7 @@ namespace Autogen_WS
                         if (line.Contains("#region 辅助代码生成"))
                         {
                             flag = 1;
-                            start = 1;
+                            depth = 1;
                         }
                         else
                         {
@@ -403,16 +403,16 @@ namespace Autogen_WS
                         // dropped.
                         if (line.Contains("#region"))
                         {
-                            start++;
+                            depth++;
                         }
                         else if (line.Contains("#endregion"))
                         {
-                            start--;
-                            if (start == 0)
+                            depth--;
+                            if (depth == 0)
                             {
                                 // The new block goes where the old one stood, and the remaining
                                 // lines are copied unchanged.
-                                Gen_CS_XXX(swf, classInfo);
+                                Gen_CS_Region(swf, classInfo);
                                 flag = 2;
                             }
                         }
@@ -442,7 +442,7 @@ namespace Autogen_WS
                 swf.WriteLine();
                 swf.WriteLine("        }");
 
-                Gen_CS_XXX(swf, classInfo);
+                Gen_CS_Region(swf, classInfo);
 
                 swf.WriteLine("        public event PropertyChangedEventHandler PropertyChanged;");
                 swf.WriteLine("    }");
@@ -457,9 +457,9 @@ namespace Autogen_WS
         /// </summary>
         public bool Gen_CS()
         {
-            foreach (var fileName in classList.classInfos)
+            foreach (var classInfo in classList.classInfos)
             {
-                Gen_CS(fileName);
+                Gen_CS(classInfo);
             }
             return true;
         }
@@ -478,7 +478,7 @@ namespace Autogen_WS
             }
 
             // Devices are listed in the address table's order.
-            for (int i = 0; i < deviceAddrs.deviceAddrInfos.Count(); i++)
+            for (int i = 0; i < deviceAddrs.deviceAddrInfos.Count; i++)
             {
                 string ep = this.deviceAddrs.deviceAddrInfos[i].ep;
                 string plcName = this.deviceAddrs.deviceAddrInfos[i].plcName;
