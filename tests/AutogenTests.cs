@@ -81,7 +81,7 @@ namespace Tests
             di.ErrorMsgbox = errors.Add;
             if (!di.LoadXlsxFile(xlsx)) return false;
             if (createCSharp && !di.Gen_CS()) return false;
-            return di.Gen_WS_XML();
+            return di.Gen_WS_Json();
         }
 
         [Fact]

@@ -467,7 +467,7 @@ namespace Autogen_WS
         /// <summary>
         /// Builds the variable table next to the workbook, overwriting plcgroup.json in Generated.
         /// </summary>
-        public bool Gen_WS_XML()
+        public bool Gen_WS_Json()
         {
             PLCGroup plcGroup = new PLCGroup();
 
@@ -495,13 +495,13 @@ namespace Autogen_WS
                 plcGroup.Variables.Add(new PLCGroup.PLCVariable() { DeviceIndex = info.plcIndex, Mode = info.regType, Addr = info.mbAddr, Type = info.typeName, Scale = info.scale, OwnerName = info.objectName, PropertyName = info.propName, RegAddr = info.regAddr});
             }
 
-            string xmlFile = Path.Combine(Path.GetDirectoryName(XlsxFile), "Generated", "plcgroup.json");
-            if (!Directory.Exists(Path.GetDirectoryName(xmlFile)))
-                Directory.CreateDirectory(Path.GetDirectoryName(xmlFile));
+            string jsonFile = Path.Combine(Path.GetDirectoryName(XlsxFile), "Generated", "plcgroup.json");
+            if (!Directory.Exists(Path.GetDirectoryName(jsonFile)))
+                Directory.CreateDirectory(Path.GetDirectoryName(jsonFile));
 
-            string xmltext = JsonConvert.SerializeObject(plcGroup, Formatting.Indented);
+            string jsonText = JsonConvert.SerializeObject(plcGroup, Formatting.Indented);
 
-            File.WriteAllText(xmlFile, xmltext);
+            File.WriteAllText(jsonFile, jsonText);
 
             return true;
         }

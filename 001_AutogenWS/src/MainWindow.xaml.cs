@@ -107,7 +107,7 @@ namespace Autogen_WS
                     di.CSharpPath = CSharpPath;
                     if (!di.Gen_CS()) return false;
                 }
-                if (!di.Gen_WS_XML()) return false;
+                if (!di.Gen_WS_Json()) return false;
                 return true;
             });
 
