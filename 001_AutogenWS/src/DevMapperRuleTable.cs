@@ -48,8 +48,7 @@ namespace Autogen_WS {
             int colPLCVarType = 1;
             int colVarType = 2;
             int col1st = 3;
-            // This is the column number of the base of the source address.
-            int fromBase = 4;
+            int colFromBase = 4;
             // The target cell must contain "[0区]", "[1区]", "[3区]" or "[4区]". Only the digit is
             // kept as VarType.
             Regex vtexp = new Regex(@"\[(0|1|3|4)区\]");
@@ -66,25 +65,25 @@ namespace Autogen_WS {
                         string srcVarType = ws.Cells[line, colPLCVarType].GetValue<string>();
                         string dstVarType = ws.Cells[line, colVarType].GetValue<string>();
                         string tx = ws.Cells[line, col1st].GetValue<string>();
-                        string _fromBase = ws.Cells[line, fromBase].GetValue<string>();
+                        string fromBase = ws.Cells[line, colFromBase].GetValue<string>();
 
                         // An empty source type ends the table.
                         if (string.IsNullOrEmpty(srcVarType)) break;
                         rule.PLCVarType = srcVarType;
                         int itx;
 
-                        var D = vtexp.Match(dstVarType ?? "");
-                        if (!D.Success) return false;
-                        rule.VarType = D.Groups[1].Value;
+                        var vtMatch = vtexp.Match(dstVarType ?? "");
+                        if (!vtMatch.Success) return false;
+                        rule.VarType = vtMatch.Groups[1].Value;
 
                         // The start address may be written as hex with a "0x" prefix or as
                         // decimal. For example, "0x100" gives 256 and "100" gives 100.
                         Regex hexexp = new Regex(@"0x([0-9a-fA-F]+)");
-                        var M = hexexp.Match(tx ?? "");
-                        if (M.Success) {
+                        var hexMatch = hexexp.Match(tx ?? "");
+                        if (hexMatch.Success) {
                             // HexNumber parsing rejects the "0x" prefix, so only the digits are
                             // parsed.
-                            tx = M.Groups[1].Value;
+                            tx = hexMatch.Groups[1].Value;
                             if (!int.TryParse(tx, System.Globalization.NumberStyles.HexNumber, null, out itx)) return false;
                         } else {
                             if (!int.TryParse(tx, out itx)) return false;
@@ -95,7 +94,7 @@ namespace Autogen_WS {
                         // Only an integer is required here. Resolve later passes it to
                         // Convert.ToInt32, which accepts only 2, 8, 10 or 16; with any other base
                         // the address does not resolve.
-                        if (!int.TryParse(_fromBase, out itx)) return false;
+                        if (!int.TryParse(fromBase, out itx)) return false;
                         rule.FromBase = itx;
 
                         // Rows are kept in sheet order. Duplicates are allowed, and Resolve uses

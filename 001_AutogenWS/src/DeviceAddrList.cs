@@ -16,7 +16,7 @@ namespace Autogen_WS {
             int colPLCNo = 1;       //  下位机编号
             int colAddr = 2;       //  下位机通讯地址
             // This column holds the display name, which is optional.
-            int col2D = 3;      //  下位机名称(显示用)
+            int colPLCName = 3;      //  下位机名称(显示用)
 
             using (var excelPackage = new OfficeOpenXml.ExcelPackage(new System.IO.FileInfo(xlsxfile))) {
                 using (var ws = excelPackage.Workbook.Worksheets["设备地址"]) {
@@ -29,7 +29,7 @@ namespace Autogen_WS {
                         DeviceAddrInfo info = new DeviceAddrInfo();
                         info.plcNo = ws.Cells[line, colPLCNo].GetValue<string>();
                         info.ep = ws.Cells[line, colAddr].GetValue<string>();
-                        info.plcName = ws.Cells[line, col2D].GetValue<string>();
+                        info.plcName = ws.Cells[line, colPLCName].GetValue<string>();
 
                         // The first row with no number ends the table. Row order sets the device
                         // index that AnalysisAddr.Resolve returns, so reordering rows changes
