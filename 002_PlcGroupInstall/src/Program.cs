@@ -36,19 +36,19 @@ namespace PlcGroupInstall
 
             foreach (var item in plcgroupDirInfo.GetDirectories("设备连接变量表_*"))
             {
-                var soureFile = Path.Combine(item.FullName, "Generated", "plcgroup.json");
+                var sourceFile = Path.Combine(item.FullName, "Generated", "plcgroup.json");
 
                 // A missing table aborts here, before the target is touched, so the old copy in
                 // the target stays intact.
-                if (!File.Exists(soureFile))
+                if (!File.Exists(sourceFile))
                 {
-                    throw new Exception("不存在 " + soureFile);
+                    throw new Exception("不存在 " + sourceFile);
                 }
 
                 var dir = Path.Combine(tempDir, item.Name, "Generated");
 
                 Directory.CreateDirectory(dir);
-                File.Copy(soureFile, Path.Combine(dir, "plcgroup.json"));
+                File.Copy(sourceFile, Path.Combine(dir, "plcgroup.json"));
             }
 
             targetPath = Path.Combine(targetPath, "plcgroups");
@@ -62,23 +62,23 @@ namespace PlcGroupInstall
             Directory.Delete(tempDir, true);
         }
 
-        private static void CopyDirectory(string sourceDirPath, string SaveDirPath)
+        private static void CopyDirectory(string sourceDirPath, string saveDirPath)
         {
-            if (!Directory.Exists(SaveDirPath))
+            if (!Directory.Exists(saveDirPath))
             {
-                Directory.CreateDirectory(SaveDirPath);
+                Directory.CreateDirectory(saveDirPath);
             }
 
             var files = Directory.GetFiles(sourceDirPath);
             foreach (var filePath in files)
             {
-                string filename = Path.Combine(SaveDirPath, Path.GetFileName(filePath));
+                string filename = Path.Combine(saveDirPath, Path.GetFileName(filePath));
                 File.Copy(filePath, filename, true);
             }
             var dirs = Directory.GetDirectories(sourceDirPath);
             foreach (var dir in dirs)
             {
-                CopyDirectory(dir, Path.Combine(SaveDirPath, Path.GetFileName(dir)));
+                CopyDirectory(dir, Path.Combine(saveDirPath, Path.GetFileName(dir)));
             }
         }
     }
